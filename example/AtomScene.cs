@@ -71,7 +71,7 @@ public class AtomScene
         return control;
     }
 
-    public void Frames(int count)
+    void Frames(int count)
     {
         for (int i = 0; i < count; i++) Time.RunFrame(FrameLength);
     }
@@ -109,15 +109,19 @@ public class AtomScene
         return Show();
     }
 
+    // The kind of a live object that the atom made, or null for the scene's own objects.
+    static string Kind(string name) =>
+        name.StartsWith("FissionTarget_") ? "FissionTarget_"
+        : name == "AlphaParticle" ? name
+        : name.EndsWith("(Clone)") ? new[] { "Proton", "Neutron", "Electron" }.FirstOrDefault(name.StartsWith) ?? "other"
+        : null;
+
     // The live objects other than the scene's own, by kind, with their distances from the atom's centre.
-    public Dictionary<string, List<float>> Census()
-    {
-        string[] kinds = { "Proton", "Neutron", "Electron", "AlphaParticle" };
-        return Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
-            .Where(t => t.gameObject.name.EndsWith("(Clone)") || t.gameObject.name == "AlphaParticle" || t.gameObject.name.StartsWith("FissionTarget_"))
-            .GroupBy(t => t.gameObject.name.StartsWith("FissionTarget_") ? "FissionTarget_" : kinds.FirstOrDefault(t.gameObject.name.StartsWith) ?? "other")
+    public Dictionary<string, List<float>> Census() =>
+        Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
+            .GroupBy(t => Kind(t.gameObject.name))
+            .Where(g => g.Key != null)
             .ToDictionary(g => g.Key, g => g.Select(t => Vector3.Distance(t.position, atom.centerPoint.position)).ToList());
-    }
 
     public string Show()
     {

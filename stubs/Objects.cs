@@ -169,10 +169,9 @@ namespace UnityEngine
 
         internal void Step()
         {
-            // yield return null resumes on the next frame, a WaitForSeconds once its time has passed
-            // and a Coroutine once it has ended.
-            if (done || waitingOn is Coroutine inner && !inner.done || Time.time < resumeTime) return;
-            if (waitingOn == null && yieldFrame == Time.frameCount) return;
+            // A routine resumes no earlier than the frame after it yielded: a WaitForSeconds once its
+            // time has passed, a Coroutine once that one has ended.
+            if (done || yieldFrame == Time.frameCount || waitingOn is Coroutine inner && !inner.done || Time.time < resumeTime) return;
             if (!routine.MoveNext()) { done = true; return; }
             waitingOn = routine.Current;
             resumeTime = waitingOn is WaitForSeconds w ? Time.time + w.seconds : 0f;
