@@ -21,12 +21,11 @@ public class AtomScene
     public readonly Toggle electrons;
     public readonly Dropdown decay;
     public readonly Text info;
-    readonly Mouse mouse = new Mouse();
 
     public AtomScene()
     {
         foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)) Object.Destroy(t.gameObject);
-        Pointer.current = mouse;
+        Pointer.current = new Mouse();
 
         new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
         GameObject events = new GameObject("EventSystem");
@@ -78,8 +77,8 @@ public class AtomScene
 
     void Point(float x, float y, bool down)
     {
-        mouse.position.value = new Vector2(x, y);
-        if (down) mouse.press.wasPressedThisFrame = true; else mouse.press.wasReleasedThisFrame = true;
+        Pointer.current.position.value = new Vector2(x, y);
+        if (down) Pointer.current.press.wasPressedThisFrame = true; else Pointer.current.press.wasReleasedThisFrame = true;
         Frames(1);
     }
 

@@ -91,9 +91,9 @@ public class AtomManager : MonoBehaviour
         // æŒ‰ä¸‹æ£€æµ‹ä¸é˜²ç©¿é€åˆ¤å®š
         if (current.press.wasPressedThisFrame)
         {
-            // Touch is queried with pointer id 0 and the mouse with −1. Presses that start over UI
-            // are not treated as taps.
-            int rayId = (current.device is Touchscreen) ? 0 : -1;
+            // Touch is queried with its own touch id and the mouse with −1. Presses that start over
+            // UI are not treated as taps.
+            int rayId = (current.device is Touchscreen touch) ? touch.primaryTouch.touchId.ReadValue() : -1;
             if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(rayId))
             {
                 isPointerDown = false; 

@@ -20,6 +20,17 @@ namespace UnityEngine.InputSystem.Controls
         public Vector2 value;
         public Vector2 ReadValue() => value;
     }
+
+    public class IntegerControl
+    {
+        public int value;
+        public int ReadValue() => value;
+    }
+
+    public class TouchControl
+    {
+        public readonly IntegerControl touchId = new IntegerControl();
+    }
 }
 
 namespace UnityEngine.InputSystem
@@ -36,7 +47,10 @@ namespace UnityEngine.InputSystem
 
     public class Mouse : Pointer { }
 
-    public class Touchscreen : Pointer { }
+    public class Touchscreen : Pointer
+    {
+        public readonly TouchControl primaryTouch = new TouchControl();
+    }
 }
 
 namespace UnityEngine.InputSystem.UI
@@ -56,7 +70,9 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current => FindAnyObjectByType<EventSystem>();
 
+        // Stand-in only: −1 asks about the current pointer; any other id must be the current touch's.
         public bool IsPointerOverGameObject(int pointerId) => Pointer.current != null &&
+            (pointerId < 0 || Pointer.current is Touchscreen touch && touch.primaryTouch.touchId.ReadValue() == pointerId) &&
             FindObjectsByType<UIBehaviour>(FindObjectsSortMode.None).Any(ui => ui.screenRect.Contains(Pointer.current.position.ReadValue()));
     }
 }

@@ -103,6 +103,8 @@ public class JobTests
         Run("press 640 360", "wait 0.3", "release 640 360");
         scene.info.screenRect = new Rect(600, 320, 80, 80);
         Run("press 640 360", "release 640 360");
+        UnityEngine.InputSystem.Pointer.current = new UnityEngine.InputSystem.Touchscreen { primaryTouch = { touchId = { value = 1 } } };
+        Run("press 640 360", "release 640 360");
         Assert.Equal(before, Bodies());
 
         Run("neutrons 8");
