@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class JobTests
@@ -103,7 +104,7 @@ public class JobTests
         Run("press 640 360", "wait 0.3", "release 640 360");
         scene.info.screenRect = new Rect(600, 320, 80, 80);
         Run("press 640 360", "release 640 360");
-        UnityEngine.InputSystem.Pointer.current = new UnityEngine.InputSystem.Touchscreen { primaryTouch = { touchId = { value = 1 } } };
+        Pointer.current = new Touchscreen { primaryTouch = { touchId = { value = 1 } } };
         Run("press 640 360", "release 640 360");
         Assert.Equal(before, Bodies());
 
