@@ -93,8 +93,8 @@ public class AtomManager : MonoBehaviour
         {
             // Touch is queried with its own touch id and the mouse with −1. Presses that start over
             // UI are not treated as taps.
-            int rayId = (current.device is Touchscreen touch) ? touch.primaryTouch.touchId.ReadValue() : -1;
-            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(rayId))
+            int pointerId = (current.device is Touchscreen touch) ? touch.primaryTouch.touchId.ReadValue() : -1;
+            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(pointerId))
             {
                 isPointerDown = false; 
                 return; // æ‹¦æˆª
