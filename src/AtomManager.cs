@@ -251,14 +251,14 @@ public class AtomManager : MonoBehaviour
                 else
                 {
                     // ä½¿ç”¨ Fibonacci çƒé¢æ˜ å°„ç®—æ³•ï¼Œç¡®ä¿æ¯å±‚çš„å‡åŒ€æ€§
-                    float phi = 2f / maxInShell;
+                    float yStep = 2f / maxInShell;
                     // This is the golden angle, π(3 − √5) ≈ 2.4 rad. Stepping by it keeps
                     // neighbouring points from lining up in rows.
                     float theta = Mathf.PI * (3f - Mathf.Sqrt(5f)) * i;
 
                     // The heights run evenly through (−1, 1) in steps of 2/m, offset by half a
                     // step. No point lands exactly on a pole, and a single point sits at y = 0.
-                    float yVal = (i * phi) - 1 + (phi / 2f);
+                    float yVal = (i * yStep) - 1 + (yStep / 2f);
                     // This is the ring radius at height y, so (x, y, z) stays on the unit sphere
                     // before it is scaled by R.
                     float r = Mathf.Sqrt(1 - Mathf.Pow(yVal, 2));
